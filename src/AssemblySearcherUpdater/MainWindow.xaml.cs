@@ -5,7 +5,7 @@ using System.IO;
 using System.Net;
 using System.Windows;
 using System.Diagnostics;
-using SharpCompress.Archive;
+using SharpCompress.Archives;
 
 namespace AssemblySearcherUpdater
 {
@@ -208,7 +208,7 @@ namespace AssemblySearcherUpdater
                 {
                     if (!entry.IsDirectory && IsInsideFolder(outPath, entry.Key))
                     {
-                        entry.WriteToDirectory(outPath, SharpCompress.Common.ExtractOptions.ExtractFullPath | SharpCompress.Common.ExtractOptions.Overwrite);
+                        entry.WriteToDirectory(outPath, new SharpCompress.Common.ExtractionOptions { ExtractFullPath = true, Overwrite = true });
                     }
                 }
 
