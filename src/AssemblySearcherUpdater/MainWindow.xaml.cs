@@ -55,7 +55,7 @@ namespace AssemblySearcherUpdater
         //-------------------------------------
         private void btnCheck_Click(object sender, RoutedEventArgs e)
         {
-            CheckForUpdate("https://updates.example/AssemblySearcherLatest/master/Resources/CurrentVersion.txt");
+            CheckForUpdate(System.Configuration.ConfigurationManager.AppSettings["UpdateServer"] + "/master/Resources/CurrentVersion.txt");
         }
 
 
@@ -99,7 +99,7 @@ namespace AssemblySearcherUpdater
                     //Using Webclient
                     using (WebClient webc = new WebClient())
                     {
-                        Uri uriPath = new Uri("https://updates.example/AssemblySearcherLatest/archive/master.zip");
+                        Uri uriPath = new Uri(System.Configuration.ConfigurationManager.AppSettings["UpdateServer"] + "/archive/master.zip");
 
                         webc.DownloadFileAsync(uriPath, filePath + "\\AssemblySearcherLatest-master.zip");
                         //When Download is completed
@@ -155,7 +155,7 @@ namespace AssemblySearcherUpdater
                     //Using Webclient
                     using (WebClient webc = new WebClient())
                     {
-                        Uri uriPath = new Uri("https://updates.example/AssemblySearcherLatest/archive/master.zip");
+                        Uri uriPath = new Uri(System.Configuration.ConfigurationManager.AppSettings["UpdateServer"] + "/archive/master.zip");
 
                         webc.DownloadFileAsync(uriPath, filePath + "\\AssemblySearcherLatest-master.zip");
                         //When Download is completed
