@@ -40,9 +40,13 @@ namespace AssemblySearcherUpdater
         private void createShortcut()
         {
             var filePath = txtFilePath.Text;
-            string[] allfiles = Directory.GetDirectories(filePath, "*", SearchOption.AllDirectories);
+            string[] allfiles = Directory.GetFiles(filePath, "LSharpAssemblyDatabase.exe", SearchOption.AllDirectories);
+            if (allfiles.Length == 0)
+            {
+                return;
+            }
 
-            var dir = allfiles[0].ToString() + "\\";
+            var dir = Path.GetDirectoryName(allfiles[0]) + "\\";
             var res = new Process();
             res.StartInfo.FileName = "LSharpAssemblyDatabase.exe";
             res.StartInfo.WorkingDirectory = dir;
@@ -55,7 +59,14 @@ namespace AssemblySearcherUpdater
         //-------------------------------------
         private void btnCheck_Click(object sender, RoutedEventArgs e)
         {
-            CheckForUpdate(System.Configuration.ConfigurationManager.AppSettings["UpdateServer"] + "/master/Resources/CurrentVersion.txt");
+            try
+            {
+                CheckForUpdate(System.Configuration.ConfigurationManager.AppSettings["UpdateServer"] + "/master/Resources/CurrentVersion.txt");
+            }
+            catch (Exception w)
+            {
+                MessageBox.Show(w.ToString());
+            }
         }
 
 
@@ -111,21 +122,13 @@ namespace AssemblySearcherUpdater
                         btnUpdateMe.Visibility = Visibility.Hidden;
                         txtFilePath.Visibility = Visibility.Hidden;
 
-                        //---------------------------------
-                        //UPDATE LOCAL FILE TO MATCH GIT
-                        //---------------------------------
-
                         string cs_GetCurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
 
 
                         txtFilePath.Text = cs_GetCurrentDirectory;
                         System.IO.StreamWriter file5 = new System.IO.StreamWriter("Resources/FilePath.txt");
-                        file5.WriteLine(cs_GetCurrentDirectory);
+                        file5.WriteLine(filePath);
                         file5.Close();
-
-                        System.IO.StreamWriter file8 = new System.IO.StreamWriter("Resources/CurrentVersion.txt");
-                        file8.WriteLine(githubVer);
-                        file8.Close();
 
 
                     }
@@ -167,21 +170,13 @@ namespace AssemblySearcherUpdater
                         btnUpdateMe.Visibility = Visibility.Hidden;
                         txtFilePath.Visibility = Visibility.Hidden;
 
-                        //---------------------------------
-                        //UPDATE LOCAL FILE TO MATCH GIT
-                        //---------------------------------
-
                         string cs_GetCurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
 
 
                         txtFilePath.Text = cs_GetCurrentDirectory;
                         System.IO.StreamWriter file5 = new System.IO.StreamWriter("Resources/FilePath.txt");
-                        file5.WriteLine(cs_GetCurrentDirectory);
+                        file5.WriteLine(filePath);
                         file5.Close();
-
-                        System.IO.StreamWriter file8 = new System.IO.StreamWriter("Resources/CurrentVersion.txt");
-                        file8.WriteLine(githubVer);
-                        file8.Close();
 
 
                     }
@@ -195,6 +190,11 @@ namespace AssemblySearcherUpdater
         
         private void client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.ToString());
+                return;
+            }
             MessageBox.Show("Update Download Complete! \nExtracting now..");
             lblGithubVer.Content = "Extracting Files Now...";
 
@@ -211,6 +211,14 @@ namespace AssemblySearcherUpdater
                         entry.WriteToDirectory(outPath, new SharpCompress.Common.ExtractionOptions { ExtractFullPath = true, Overwrite = true });
                     }
                 }
+                archive.Dispose();
+
+                //---------------------------------
+                //UPDATE LOCAL FILE TO MATCH GIT
+                //---------------------------------
+                System.IO.StreamWriter file8 = new System.IO.StreamWriter("Resources/CurrentVersion.txt");
+                file8.WriteLine(githubVer);
+                file8.Close();
 
                 MessageBox.Show("Extracting Files Completed... ENJOY!");
                 lblGithubVer.Content = "Extraction completed!";
@@ -245,7 +253,7 @@ namespace AssemblySearcherUpdater
         {
             using (WebClient wc = new WebClient())
             {
-                githubVer = wc.DownloadString(rawLink);
+                githubVer = wc.DownloadString(rawLink).Trim();
                 using (StreamReader file = File.OpenText("Resources/CurrentVersion.txt"))
                 {
                     while ((s = file.ReadLine()) != null)
