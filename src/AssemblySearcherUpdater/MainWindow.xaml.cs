@@ -29,9 +29,7 @@ namespace AssemblySearcherUpdater
             btnUpdateMe.Visibility = Visibility.Hidden;
             lblFilePath.Visibility = Visibility.Hidden;
 
-            string cs_GetCurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-
-            txtFilePath.Text = cs_GetCurrentDirectory.ToString();
+            txtFilePath.Text = AppDomain.CurrentDomain.BaseDirectory;
         }
 
         //------------------------------------
