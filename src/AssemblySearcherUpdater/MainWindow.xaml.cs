@@ -35,7 +35,7 @@ namespace AssemblySearcherUpdater
         //------------------------------------
         //Start Searcher
         //-------------------------------------
-        private void createShortcut()
+        private void startSearcher()
         {
             var filePath = txtFilePath.Text;
             string[] allfiles = Directory.GetFiles(filePath, "LSharpAssemblyDatabase.exe", SearchOption.AllDirectories);
@@ -306,7 +306,7 @@ namespace AssemblySearcherUpdater
         private void MetroWindow_Closed(object sender, EventArgs e)
         {
             //Start the software after the updater closes
-             createShortcut();
+             startSearcher();
         }
 
     }
