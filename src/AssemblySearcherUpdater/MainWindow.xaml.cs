@@ -15,9 +15,9 @@ namespace AssemblySearcherUpdater
     public partial class MainWindow : MetroWindow
     {
 
-        string s = "";
+        string currentVer = "";
         string p = "";
-        string f = "";
+        string savedPath = "";
         string filePath = "";
         string githubVer = "";
 
@@ -254,13 +254,13 @@ namespace AssemblySearcherUpdater
                 githubVer = wc.DownloadString(rawLink).Trim();
                 using (StreamReader file = File.OpenText("Resources/CurrentVersion.txt"))
                 {
-                    while ((s = file.ReadLine()) != null)
+                    while ((currentVer = file.ReadLine()) != null)
                     {
-                        lblCurrentVer.Content += " " + s;
-                        if (s == githubVer)
+                        lblCurrentVer.Content += " " + currentVer;
+                        if (currentVer == githubVer)
                         {
                             lblCurrentVer.Visibility = Visibility.Visible;
-                            lblCurrentVer.Content = "Current Version: " + s;
+                            lblCurrentVer.Content = "Current Version: " + currentVer;
                             lblGithubVer.Content = "Github Version: " + githubVer;
                             lblStatus.Content = "Status: No Update Required";
 
@@ -268,14 +268,14 @@ namespace AssemblySearcherUpdater
                         }
                         else
                         {
-                            using (StreamReader file2 = File.OpenText("Resources/FilePath.txt"))
+                            using (StreamReader pathFile = File.OpenText("Resources/FilePath.txt"))
                             {
-                                while ((f = file2.ReadLine()) != null)
+                                while ((savedPath = pathFile.ReadLine()) != null)
                                 {
-                                    txtFilePath.Text = f;
+                                    txtFilePath.Text = savedPath;
                                     lblStatus.Content = "Status: Update Found!";
                                     lblGithubVer.Content = "Github Version: " + githubVer;
-                                    lblCurrentVer.Content = "Current Version: " + s;
+                                    lblCurrentVer.Content = "Current Version: " + currentVer;
                                     lblCurrentVer.Visibility = Visibility.Visible;
                                     txtFilePath.Visibility = Visibility.Hidden;
                                     btnUpdateMe.Visibility = Visibility.Hidden;
@@ -286,7 +286,7 @@ namespace AssemblySearcherUpdater
 
                                 //if user hasnt entered a file path, we will show the hidden fields so they can do so!
                                 //if their path file is empty, show those controls so user can enter the file path location
-                                if ((f = file2.ReadLine()) == null)
+                                if ((savedPath = pathFile.ReadLine()) == null)
                                 {
                                     lblGithubVer.Content = "Github Version: " + githubVer;
                                     lblStatus.Content = "Status: Update found!";
